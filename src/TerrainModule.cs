@@ -53,7 +53,7 @@ namespace TerrainModulePlugin
 
         private void OnReceiveLoadTerrainMessage(string resourceId)
         {
-            this.Load(resourceId, null, null, null);
+            this.Load(resourceId, null, null, data: null);
         }
 
         public string GetBuildParam(GameObject obj)

@@ -61,6 +61,16 @@ public class TerrainModuleTests
     }
 
     [Fact]
+    public void LoadByMessageIsQueuedAndReplacesTheTerrain()
+    {
+        this.module.Load("a", null, null);
+        MessageHelper.Broadcast("TerrainModulePlugin_LoadNDRTerrain", "c");
+        RunFrames();
+        Assert.Same(TerrainMgr.Instance.Resources["c"], TerrainMap.GetInstance());
+        Assert.Equal("c", this.module.GetBuildParam(null));
+    }
+
+    [Fact]
     public void SetDirLightReachesTheCurrentTerrain()
     {
         var light = new Light();
