@@ -20,7 +20,7 @@ namespace Tomato.Modularity
 
     public static class MessageHelper
     {
-        // Public so that a host can clear them.
+        // Listeners by message name, public so that a host can clear them.
         public static readonly Dictionary<string, Delegate> Listeners = new();
 
         public static void AddListener<T>(string name, Action<T> listener)
