@@ -47,6 +47,7 @@ namespace TerrainModulePlugin
 
         public void Destroy()
         {
+            MessageHelper.RemoveListener<string>("TerrainModulePlugin_LoadNDRTerrain", OnReceiveLoadTerrainMessage);
         }
 
         private string currentResourceId = null;

@@ -20,23 +20,18 @@ namespace Tomato.Modularity
 
     public static class MessageHelper
     {
-        // Listeners by message name, public so that a host can clear them.
+        // Public so that a host can clear them.
         public static readonly Dictionary<string, Delegate> Listeners = new();
 
-        public static void AddListener<T>(string name, Action<T> listener)
-        {
-            Listeners.TryGetValue(name, out var existing);
-            Listeners[name] = Delegate.Combine(existing, listener);
-        }
+        public static void AddListener<T>(string name, Action<T> listener) =>
+            Listeners[name] = Delegate.Combine(Listeners.GetValueOrDefault(name), listener);
+
+        public static void RemoveListener<T>(string name, Action<T> listener) =>
+            Listeners[name] = Delegate.Remove(Listeners.GetValueOrDefault(name), listener);
 
         // How another module sends a message of that name to its listeners.
-        public static void Broadcast<T>(string name, T arg)
-        {
-            if (Listeners.TryGetValue(name, out var listeners))
-            {
-                ((Action<T>)listeners)(arg);
-            }
-        }
+        public static void Broadcast<T>(string name, T arg) =>
+            (Listeners.GetValueOrDefault(name) as Action<T>)?.Invoke(arg);
     }
 }
 

@@ -19,7 +19,6 @@ namespace VoxelTerrainCore
 
         public bool HasTerrain() => TerrainMap.current != null;
 
-        // The flag is ignored here.
         public void DestroyTerrain(Action finished, bool flag)
         {
             DownloadResourceCoroutine.Instance.RunNextFrame(() =>
@@ -121,7 +120,7 @@ namespace VoxelTerrainCore
 
     public class AreaWaterHelper
     {
-        // The range is not used: a point lies in a water area by its cell alone.
+        // The range is not used.
         public void GetAreaWaterHeight(TerrainMap terrain, int x, int z, float range, ref float height)
         {
             if (terrain.TryGetCell(x, z, out x, out z) && !float.IsNaN(terrain.water[x, z]))

@@ -66,6 +66,8 @@ public class TerrainModuleTests
         this.module.Load("a", null, null);
         MessageHelper.Broadcast("TerrainModulePlugin_LoadNDRTerrain", "c");
         RunFrames();
+        this.module.Destroy();
+        MessageHelper.Broadcast("TerrainModulePlugin_LoadNDRTerrain", "a");
         Assert.Same(TerrainMgr.Instance.Resources["c"], TerrainMap.GetInstance());
         Assert.Equal("c", this.module.GetBuildParam(null));
     }
